@@ -130,6 +130,6 @@ public sealed class Plugin:BaseUnityPlugin
     [HarmonyPatch(typeof(Container),"UseItem")] static class ChestItem
     {static bool Prefix(Container __instance,Humanoid user,ItemDrop.ItemData item,ref bool __result)
      {var f=__instance.GetComponent<FireworkPiece>();if(!f)return true;__result=f.UseItem(user,item);return false;}}
-    [HarmonyPatch(typeof(Container),"RPC_RequestOpen")] [HarmonyPatch(typeof(Container),"RPC_RequestStack")] [HarmonyPatch(typeof(Container),"RPC_RequestTakeAll")]
-    static class ChestLock{static bool Prefix(Container __instance)=>__instance.GetComponent<FireworkPiece>()?.Running!=true;}
+    [HarmonyPatch] static class ChestLock{static IEnumerable<System.Reflection.MethodBase> TargetMethods()=>new[]{"RPC_RequestOpen","RPC_RequestStack","RPC_RequestTakeAll"}.Select(name=>AccessTools.Method(typeof(Container),name));
+    static bool Prefix(Container __instance)=>__instance.GetComponent<FireworkPiece>()?.Running!=true;}
 }
