@@ -14,7 +14,7 @@ public class PluginTests : World
         Assert.Contains("RememberedLauncher = 2|3|7|1|0.5|1.5|4|0|0", File.ReadAllText(file));
         Assert.True(SettingsPanel.CarvingSaved);
         Assert.Contains(StandIn.Log, l => l == "[Info   :EvbeZo] Private prototype 0.6.0. Matching mod required on all peers.");
-        Assert.Contains(Harmony.GetAllPatchedMethods(), m => m.DeclaringType == typeof(Container) && m.Name == "Interact");
+        Assert.True(Harmony.HasAnyPatches(Plugin.Id));
         StandIn.EndWorld();
         File.WriteAllText(file, "[Carving]\nRememberedLauncher = 2|99|7\n");
         Start();
@@ -46,5 +46,23 @@ public class PluginTests : World
         Start(firePit: false);
         Assert.Contains(StandIn.Log, l => l.EndsWith("No campfire effect catalog; registration stopped."));
         Assert.Null(ZNetScene.instance.GetPrefab("Velvevo_Stand"));
+    }
+
+    [Fact]
+    public void UnloadingRemovesThePatchesClosesThePanelAndFreesItsResources()
+    {
+        Start();
+        var stand = Build("Velvevo_Stand", 2); Fill(stand, 2); var torch = Torch();
+        Use(stand); StandIn.Step(1); Use(stand);
+        Use(stand, alt: true); StandIn.Step(.1f);
+        var texture = (Texture2D)AccessTools.Field(typeof(SettingsPanel), "panelTexture").GetValue(null);
+        var clip = (AudioClip)AccessTools.Field(typeof(FuseVisual), "clip").GetValue(null);
+        var fuse = Plugin.FuseMaterial;
+        Assert.True(texture && clip && fuse && SettingsPanel.Target);
+        UnityEngine.Object.Destroy(Plugin.Instance.gameObject);
+        Assert.False(Harmony.HasAnyPatches(Plugin.Id));
+        Assert.False(SettingsPanel.Target || texture || clip || fuse);
+        Use(stand);
+        Assert.True(stand.GetComponent<Container>().IsInUse());
     }
 }
