@@ -81,7 +81,6 @@ namespace UnityEngine
         Transform up_;internal readonly List<Transform> children=new();
         public Vector3 localPosition,localScale=Vector3.one;public Quaternion localRotation=Quaternion.identity;
         public Transform parent=>up_;
-        public int childCount=>children.Count;
         public void SetParent(Transform parent,bool worldPositionStays=true)
         {
             Vector3 at=position;Quaternion turn=rotation;up_?.children.Remove(this);up_=parent;parent?.children.Add(this);
@@ -96,7 +95,7 @@ namespace UnityEngine
         public Vector3 up=>rotation*Vector3.up;
         public IEnumerator GetEnumerator()=>children.ToArray().GetEnumerator();
     }
-    public struct Vector2{public float x,y;public Vector2(float x,float y){this.x=x;this.y=y;}public static Vector2 zero=>default;}
+    public struct Vector2{public float x,y;public static Vector2 zero=>default;}
     public struct Vector3
     {
         public float x,y,z;
@@ -105,7 +104,6 @@ namespace UnityEngine
         public static Vector3 operator+(Vector3 a,Vector3 b)=>new(a.x+b.x,a.y+b.y,a.z+b.z);
         public static Vector3 operator-(Vector3 a,Vector3 b)=>new(a.x-b.x,a.y-b.y,a.z-b.z);
         public static Vector3 operator*(Vector3 a,float d)=>new(a.x*d,a.y*d,a.z*d);
-        public static Vector3 operator*(float d,Vector3 a)=>a*d;
         public static Vector3 Scale(Vector3 a,Vector3 b)=>new(a.x*b.x,a.y*b.y,a.z*b.z);
         internal Vector3 Inverse()=>new(1/x,1/y,1/z);
         public static float Dot(Vector3 a,Vector3 b)=>a.x*b.x+a.y*b.y+a.z*b.z;
@@ -145,7 +143,7 @@ namespace UnityEngine
     public struct Rect{public float x,y,width,height;public Rect(float x,float y,float width,float height){this.x=x;this.y=y;this.width=width;this.height=height;}}
     public static class Mathf
     {
-        public static int Min(int a,int b)=>Math.Min(a,b);public static float Min(float a,float b)=>Math.Min(a,b);public static float Max(float a,float b)=>Math.Max(a,b);
+        public static int Min(int a,int b)=>Math.Min(a,b);public static float Max(float a,float b)=>Math.Max(a,b);
         public static float Clamp(float v,float min,float max)=>Math.Clamp(v,min,max);public static float Clamp01(float v)=>Math.Clamp(v,0,1);
         public static float Round(float v)=>MathF.Round(v);public static int RoundToInt(float v)=>(int)MathF.Round(v);public static float Sin(float v)=>MathF.Sin(v);
         public static float MoveTowards(float current,float target,float maxDelta)=>Math.Abs(target-current)<=maxDelta?target:current+Math.Sign(target-current)*maxDelta;
@@ -164,7 +162,6 @@ namespace UnityEngine
         public Material(Material source){name=source.name;shader=source.shader;colors=new(source.colors);}
         public bool HasProperty(string property)=>colors.ContainsKey(property);
         public void SetColor(string property,Color color)=>colors[property]=color;
-        public Color GetColor(string property)=>colors[property];
     }
     public class Texture2D:Object
     {

@@ -162,7 +162,6 @@ public class Humanoid:Character
     readonly Inventory m_inventory=new(8,4);
     public Inventory GetInventory()=>m_inventory;
     public void EquipItem(ItemDrop.ItemData item)=>m_nview.GetZDO().Set(ZDOVars.s_rightItem,item.m_dropPrefab.name.GetStableHashCode());
-    public void UnequipItem(ItemDrop.ItemData item)=>m_nview.GetZDO().Set(ZDOVars.s_rightItem,0);
 }
 public sealed class Player:Humanoid
 {

@@ -1,9 +1,7 @@
-using EvbeZo;using HarmonyLib;using UnityEngine;using Xunit;
+using EvbeZo;using UnityEngine;using Xunit;
 
 public class BoardTests : World
 {
-    static bool TakesInput<T>(T taker) => (bool)AccessTools.Method(typeof(T), "TakeInput").Invoke(taker, null);
-
     [Fact]
     public void ABoardLightsItsRunesLaunchersOnAPremadeShowAndEndsAfterTheLongestPlan()
     {
