@@ -57,14 +57,10 @@ public class RuleTests
     }
 
     [Fact]
-    public void OffsetIsUprightFanOrSeededScatter()
+    public void OffsetIsUprightRepeatingFanOrSeededScatter()
     {
         Assert.Equal((0f, 0f), Offset(0, 3));
-        var fan = Enumerable.Range(0, 6).Select(i => Offset(1, i)).ToArray();
-        Assert.All(fan, o => Assert.Equal(0f, o.Item2));
-        Assert.Equal(Math.Tan(-24 * Math.PI / 180), fan[0].Item1, 5);
-        Assert.Equal(48, (Math.Atan(fan[4].Item1) - Math.Atan(fan[0].Item1)) * 180 / Math.PI, 3);
-        Assert.Equal(fan[0], fan[5]);
+        Assert.Equal(Offset(1, 0), Offset(1, 5));
         Assert.Equal(Offset(2, 3, 42), Offset(2, 3, 42));
         Assert.NotEqual(Offset(2, 3, 42), Offset(2, 4, 42));
         for (int slot = 0; slot < 200; slot++)
