@@ -20,7 +20,7 @@ StandIn.Click("Carve settings");
 player.GetInventory().AddItem(ZNetScene.instance.GetPrefab("Torch"),1);player.EquipItem(player.GetInventory().GetAllItems()[0]);
 StandIn.Step(.5f);board.GetComponent<Interactable>().Interact(player,false,false);
 float lit=Time.time;int seen=StandIn.Log.Count;
-while(board.GetComponent<Hoverable>().GetHoverText().Contains("\nFuse burning")||board.GetComponent<Hoverable>().GetHoverText().Contains("\nShow in progress"))
+while(board.GetComponent<Hoverable>().GetHoverText() is var hover&&(hover.Contains("\nFuse burning")||hover.Contains("\nShow in progress")))
 {
     StandIn.Step(1/30f);
     for(;seen<StandIn.Log.Count;seen++)if(StandIn.Log[seen].Contains("LAUNCH"))Console.WriteLine($"    at +{Time.time-lit:0.0}s after lighting");

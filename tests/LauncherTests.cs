@@ -123,9 +123,9 @@ public class LauncherTests : World
         var ward = StandIn.Place("guard_stone", new Vector3(4, 0, 0)); ward.GetComponent<Piece>().SetCreator(999);
         Assert.False(Use(stand)); Assert.False(stand.Running);
         ward.GetComponent<PrivateArea>().AddPermitted(Player.GetPlayerID());
-        var request = new ZPackage(); request.Write(Player.GetZDOID()); request.Write(FireworkPiece.Now - 40_000_000L); request.Write(1);
-        stand.View.InvokeRPC("Velvevo_Request_3", request); Assert.False(stand.Running);
-        request = new ZPackage(); request.Write(Player.GetZDOID()); request.Write(FireworkPiece.Now); request.Write(1);
+        ZPackage Light(long issued) { var package = new ZPackage(); package.Write(Player.GetZDOID()); package.Write(issued); package.Write(1); return package; }
+        stand.View.InvokeRPC("Velvevo_Request_3", Light(FireworkPiece.Now - 40_000_000L)); Assert.False(stand.Running);
+        var request = Light(FireworkPiece.Now);
         stand.View.InvokeRPC("Velvevo_Request_3", request); Assert.True(stand.Running);
         Use(stand); stand.View.InvokeRPC("Velvevo_Request_3", request);
         Assert.False(stand.Running);
