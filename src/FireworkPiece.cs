@@ -28,7 +28,7 @@ namespace EvbeZo
         private ZDOID actorId;
         private long actorPeer;
         private FuseVisual fuse;
-        internal bool Ready { get { return (bool)View && View.IsValid(); } }
+        internal bool Ready { get { return View && View.IsValid(); } }
         internal ZDO Data { get { return View.GetZDO(); } }
         internal long StartTime { get { return !Ready ? 0 : Data.GetLong("SF_start"); } }
         internal bool Running { get { return StartTime > 0; } }
@@ -305,8 +305,7 @@ namespace EvbeZo
                     ShowSettings s = target.RunSettings;
                     if (s.Valid) showDuration = Math.Max(showDuration, s.Delay + (s.Shots - 1) * s.Interval + 2);
                 }
-                double controllerDuration = showDuration;
-                if (now > start + controllerDuration * TimeSpan.TicksPerSecond) Stop();
+                if (now > start + showDuration * TimeSpan.TicksPerSecond) Stop();
                 return;
             }
             ZDOID controllerId = Data.GetZDOID("SF_controller");

@@ -32,7 +32,7 @@ public sealed class FuseVisual:MonoBehaviour
         sound.rolloffMode=AudioRolloffMode.Linear;sound.loop=true;sound.volume=0;
         sound.outputAudioMixerGroup=Plugin.EffectsMixer;
         if(!clip){var samples=FuseAudio.Create();clip=AudioClip.Create("Hemp fuse sizzle",samples.Length,1,22050,false);
-        typeof(AudioClip).GetMethod("SetData",new System.Type[]{typeof(float[]),typeof(int)}).Invoke(clip,new object[]{samples,0});}
+        clip.SetData(samples,0);}
         sound.clip=clip;
     }
     public void SetBurning(bool value,float remaining)

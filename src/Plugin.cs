@@ -47,16 +47,15 @@ public sealed class Plugin:BaseUnityPlugin
             Object.DestroyImmediate(box);
             foreach(Transform child in chest.transform)child.gameObject.SetActive(false);
             var wear=chest.GetComponent<WearNTear>();wear.m_new=wear.m_worn=wear.m_broken=wear.m_wet=wear.m_snow=wear.m_snowWorn=wear.m_snowBroken=null;
-            var material=TimberMaterial;
-            BuildPart(chest.transform,PrimitiveType.Cube,"Timber board",new Vector3(0,.75f,0),new Vector3(1.25f,.8f,.16f),material);
-            BuildPart(chest.transform,PrimitiveType.Cube,"Left leg",new Vector3(-.45f,.35f,0),new Vector3(.14f,.7f,.14f),material);
-            BuildPart(chest.transform,PrimitiveType.Cube,"Right leg",new Vector3(.45f,.35f,0),new Vector3(.14f,.7f,.14f),material);
+            BuildPart(chest.transform,PrimitiveType.Cube,"Timber board",new Vector3(0,.75f,0),new Vector3(1.25f,.8f,.16f),TimberMaterial);
+            BuildPart(chest.transform,PrimitiveType.Cube,"Left leg",new Vector3(-.45f,.35f,0),new Vector3(.14f,.7f,.14f),TimberMaterial);
+            BuildPart(chest.transform,PrimitiveType.Cube,"Right leg",new Vector3(.45f,.35f,0),new Vector3(.14f,.7f,.14f),TimberMaterial);
         }
         else
         {
-            var material=TimberMaterial;int tubes=kind==0?1:5;
+            int tubes=kind==0?1:5;
             for(int tube=0;tube<tubes;tube++)
-                BuildPart(chest.transform,PrimitiveType.Cylinder,"Launch tube",new Vector3((tube-(tubes-1)*.5f)*.22f,.9f,0),new Vector3(.17f,.42f,.17f),material);
+                BuildPart(chest.transform,PrimitiveType.Cylinder,"Launch tube",new Vector3((tube-(tubes-1)*.5f)*.22f,.9f,0),new Vector3(.17f,.42f,.17f),TimberMaterial);
         }
         BuildPart(chest.transform,PrimitiveType.Cylinder,"Hemp fuse",new Vector3(0,.85f,-.25f),new Vector3(.035f,.28f,.035f),FuseMaterial)
             .transform.localRotation=Quaternion.Euler(0,0,90);
