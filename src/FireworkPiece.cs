@@ -275,7 +275,7 @@ namespace EvbeZo
             try
             {
             FireworkPiece controller = Find(p.ReadZDOID()); Player actor = Actor(p.ReadZDOID(), p.ReadLong()); long start = p.ReadLong(), last = Data.GetLong("SF_lastRun"); int index = p.ReadInt(); int count = p.ReadInt();
-            if (index < 0 || count < 1 || count > 16 || index >= count || !controller || !controller.Ready || controller.Kind != 2 || controller.Data.GetOwner() != sender || controller.StartTime != start || start <= Now + 10000000L || start > Now + 160000000L || last >= start || controller.Settings.Rune != Settings.Rune ||
+            if (index < 0 || count < 1 || count > 16 || index >= count || !controller || !controller.Ready || controller.Kind != 2 || controller.Data.GetOwner() != sender || controller.StartTime != start || start <= Now + TimeSpan.TicksPerSecond || start > Now + 16 * TimeSpan.TicksPerSecond || last >= start || controller.Settings.Rune != Settings.Rune ||
                 Vector3.Distance(transform.position, controller.transform.position) > 40 || !Access(actor, transform.position) || !Access(actor, controller.transform.position) || box.IsInUse() || NextAmmo() == null) return;
             ShowSettings planned = controller.PlannedFor(this, index, count, controller.Settings.Preset);
             if (!planned.Valid) return;
@@ -299,7 +299,7 @@ namespace EvbeZo
             if (Kind == 2)
             {
                 if (targets == null) { Stop(); return; }
-                if (now - Data.GetLong("SF_beat") > 5000000) { Data.Set("SF_beat", now); if (now < start - 10000000) ArmTargets(); }
+                if (now - Data.GetLong("SF_beat") > TimeSpan.TicksPerSecond / 2) { Data.Set("SF_beat", now); if (now < start - TimeSpan.TicksPerSecond) ArmTargets(); }
                 foreach (FireworkPiece target in targets.Where(t => t && t.Ready && t.StartTime == start && t.Data.GetZDOID("SF_controller") == Data.m_uid))
                 {
                     ShowSettings s = target.RunSettings;
@@ -312,7 +312,7 @@ namespace EvbeZo
             if (controllerId != ZDOID.None)
             {
                 FireworkPiece controller = Find(controllerId);
-                if (!controller || !controller.Ready || controller.StartTime != start || now - controller.Data.GetLong("SF_beat") > 30000000) { Stop(); return; }
+                if (!controller || !controller.Ready || controller.StartTime != start || now - controller.Data.GetLong("SF_beat") > 3 * TimeSpan.TicksPerSecond) { Stop(); return; }
             }
             ShowSettings run = RunSettings; int shot = Data.GetInt("SF_cursor"); if (!run.Valid || shot >= run.Shots || box.IsInUse()) { Stop(); return; }
             long due = run.Due(start, shot); if (now < due) return;

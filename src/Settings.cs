@@ -14,7 +14,7 @@ public sealed class ShowSettings
 	public bool Valid => Spread is >= 0 and <= 2 && Preset is >= 0 and <= 5 && Pattern is >= 0 and <= 4 && Rune is >= 1 and <= 8 && Shots is >= 1 and <= 24
 		&& Finite(Delay) && Delay is >= 0 and <= 30 && Finite(Interval) && Interval is >= 0.5f and <= 10f && Finite(Fuse) && Fuse is >= 3 and <= 15;
 	static bool Finite(float n) => !float.IsNaN(n) && !float.IsInfinity(n);
-	public long Due(long start, int index) => start + (long)((Delay + index * (double)Interval) * 10_000_000);
+	public long Due(long start, int index) => start + (long)((Delay + index * (double)Interval) * TimeSpan.TicksPerSecond);
 	public int BurstAt(int slot) => Pattern == 4 ? 1 + (Math.Max(0, slot) % 3) : Pattern;
 	public ShowSettings Copy() => new()
 	{
