@@ -35,21 +35,21 @@ namespace EvbeZo
             {
                 return false;
             }
-            ShowSettings out_ = new ShowSettings();
+            ShowSettings decoded = new ShowSettings();
             var culture = System.Globalization.CultureInfo.InvariantCulture;
-            if (!int.TryParse(parts[1], System.Globalization.NumberStyles.Integer, culture, out out_.Rune)
-                || !int.TryParse(parts[2], System.Globalization.NumberStyles.Integer, culture, out out_.Shots)
-                || !int.TryParse(parts[3], System.Globalization.NumberStyles.Integer, culture, out out_.Pattern)
-                || !float.TryParse(parts[4], System.Globalization.NumberStyles.Float, culture, out out_.Delay)
-                || !float.TryParse(parts[5], System.Globalization.NumberStyles.Float, culture, out out_.Interval)
-                || !float.TryParse(parts[6], System.Globalization.NumberStyles.Float, culture, out out_.Fuse)
-                || (!version1 && (!int.TryParse(parts[7], System.Globalization.NumberStyles.Integer, culture, out out_.Spread)
-                    || !int.TryParse(parts[8], System.Globalization.NumberStyles.Integer, culture, out out_.Preset)))
-                || !out_.Valid)
+            if (!int.TryParse(parts[1], System.Globalization.NumberStyles.Integer, culture, out decoded.Rune)
+                || !int.TryParse(parts[2], System.Globalization.NumberStyles.Integer, culture, out decoded.Shots)
+                || !int.TryParse(parts[3], System.Globalization.NumberStyles.Integer, culture, out decoded.Pattern)
+                || !float.TryParse(parts[4], System.Globalization.NumberStyles.Float, culture, out decoded.Delay)
+                || !float.TryParse(parts[5], System.Globalization.NumberStyles.Float, culture, out decoded.Interval)
+                || !float.TryParse(parts[6], System.Globalization.NumberStyles.Float, culture, out decoded.Fuse)
+                || (!version1 && (!int.TryParse(parts[7], System.Globalization.NumberStyles.Integer, culture, out decoded.Spread)
+                    || !int.TryParse(parts[8], System.Globalization.NumberStyles.Integer, culture, out decoded.Preset)))
+                || !decoded.Valid)
             {
                 return false;
             }
-            plan = out_;
+            plan = decoded;
             return true;
         }
     }
