@@ -280,9 +280,9 @@ namespace EvbeZo
             ShowSettings planned = controller.PlannedFor(this, index, count, controller.Settings.Preset);
             if (!planned.Valid) return;
             SetRunSettings(planned); Data.Set("SF_controller", controller.Data.m_uid); Data.Set("SF_cursor", 0); Data.Set("SF_lastRun", start); Data.Set("SF_start", start);
-        }
+            }
             catch (Exception exception) { Plugin.Note("Rejected malformed arm request: " + exception.GetType().Name); }
-}
+        }
         private void Stop()
         {
             if (Ready && View.IsOwner()) { Data.Set("SF_start", 0L); Data.Set("SF_cursor", 0); Data.Set("SF_runPlan", false); }
